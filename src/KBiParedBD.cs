@@ -81,9 +81,10 @@ namespace KBiParedBD
 
         #region IAppserver members
         /// <summary>
-        /// AS_ApplyUpdates converts server faults to COMException. On a dropped connection or a
-        /// timeout it reconnects and retries once. Any other exception becomes a COMException whose
-        /// text starts with the exception type name.
+        /// AS_ApplyUpdates converts server faults to COMException. On a dropped connection it
+        /// reconnects and retries once. On a timeout it reconnects but does not re-send the delta,
+        /// which the server may already have applied, and raises the inactivity text. Any other
+        /// exception becomes a COMException whose text starts with the exception type name.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -124,20 +125,11 @@ namespace KBiParedBD
                     return lObjRetorno;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                // el servidor se demora mucho en responder
+                // el servidor se demora mucho en responder, pero pudo aplicar el delta: no se reenvía
                 InicializaServer();
-                //ya estoy corrigiendo mi excepción, 
-                lObjRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (lObjRetorno == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return lObjRetorno;
-                }
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {
@@ -147,7 +139,7 @@ namespace KBiParedBD
 
         /// <summary>
         /// AS_GetRecords normalises CommandText and Params into the shapes the service contract
-        /// needs, then follows the same single-retry pattern as AS_ApplyUpdates.
+        /// needs. On a dropped connection or a timeout it reconnects and retries once.
         /// </summary>
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
@@ -388,7 +380,8 @@ namespace KBiParedBD
             g_valueA = valueA;
             g_valueB = valueB;
             // Both values are kept so InicializaServer can rebuild the same channel later. Each
-            // call replaces com with a fresh channel.
+            // call aborts the channel it replaces, which ends that channel's server session.
+            if (com != null) ((IClientChannel)com).Abort();
             this.com = new ServiceWrapper<ServiceReference.IKBiParedWCF>(valueA, valueB).Channel;
         }
 
@@ -630,9 +623,6 @@ namespace KBiParedBD
             object[] lArrDataIN1;
             object[] lOutValues1;
             int lIntRetorno1;
-            object[] lArrDataIN2;
-            object[] lOutValues2;
-            int lIntRetorno2;
             try
             {
                 lArrDataIN = (object[])pDataIN;
@@ -654,15 +644,11 @@ namespace KBiParedBD
                 pDataOUT = lOutValues1;
                 return lIntRetorno1;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                // error de comunicación, creo que la mejor forma de resolverlo es crear un nuevo canal y reintentarlo
-                // antes de devolver el error
+                // el servidor pudo ejecutar la sentencia, así que se crea un nuevo canal pero no se reintenta
                 InicializaServer();
-                lArrDataIN2 = (object[])pDataIN;
-                lIntRetorno2 = com.EjecutarSQL(lArrDataIN2, out lOutValues2, out pStError);
-                pDataOUT = lOutValues2;
-                return lIntRetorno2;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

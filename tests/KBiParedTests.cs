@@ -195,18 +195,29 @@ namespace KBiParedBD.Tests
         public void TrasCaerLaConexion_LasLlamadasQueReintentanRepitenElLogin()
         {
             object lParams = 1;
-            Func<object>[] lLlamadas =
+            Reiniciar();
+            Assert.NotNull(gPared.AS_GetRecords("dspEmpleados", -1, out gCount, 0, "select", ref lParams, ref gOwner));
+            Assert.Equal("dspana,dsp", gPared.AS_GetProviderNames());
+        }
+
+        /// <summary>
+        /// Aquí la caída llega como TimeoutException, la misma que da un servidor que aún ejecuta:
+        /// la escritura no se reenvía, pero el canal se rehace con el login.
+        /// </summary>
+        [Fact]
+        public void TrasUnTimeout_LasEscriturasNoSeReenvianYElCanalSeRehace()
+        {
+            Action[] lLlamadas =
             {
-                () => gPared.EjecutarSQL(new object[] { "select 1" }, out gOut, out gError),
-                () => gPared.AS_GetRecords("dspEmpleados", -1, out gCount, 0, "select", ref lParams, ref gOwner),
+                () => gPared.EjecutarSQL(new object[] { "update empleados set activo = 1" }, out gOut, out gError),
                 () => gPared.AS_ApplyUpdates("dspEmpleados", new byte[] { 1 }, 0, out gCount, ref gOwner),
             };
-            foreach (Func<object> lLlamada in lLlamadas)
+            foreach (Action lLlamada in lLlamadas)
             {
                 Reiniciar();
-                Assert.NotNull(lLlamada());
+                Assert.Equal("System.TimeoutException" + Inactividad, Assert.Throws<COMException>(lLlamada).Message.Replace("  ", ""));
+                Assert.Equal("dspana,dsp", gPared.AS_GetProviderNames());
             }
-            Assert.Equal("dspana,dsp", gPared.AS_GetProviderNames());
         }
 
         [Fact]
