@@ -16,7 +16,7 @@ namespace KBiParedBD
     [Guid("8421819A-0D15-435F-B901-E4B93386933F")]
     public interface IKBiPared
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -43,8 +43,8 @@ namespace KBiParedBD
 
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         /// <summary>
         /// This is the user-facing text appended to the exception type name when a call fails on
         /// communication or timeout and is not retried.
@@ -68,7 +68,7 @@ namespace KBiParedBD
         private void InicializaServer()
         {
             //me toca crear una conexión nueva
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             int rc;
             rc = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             // InicializaServer raises COMException only when the replayed login returns 1.
@@ -375,14 +375,14 @@ namespace KBiParedBD
         }
         #endregion
         #region IKBiPared members
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
             // Both values are kept so InicializaServer can rebuild the same channel later. Each
             // call aborts the channel it replaces, which ends that channel's server session.
             if (com != null) ((IClientChannel)com).Abort();
-            this.com = new ServiceWrapper<ServiceReference.IKBiParedWCF>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<ServiceReference.IKBiParedWCF>(pStServidor, pStPuerto).Channel;
         }
 
         /// <summary>
