@@ -567,9 +567,7 @@ namespace KBiParedBD
             try
             {
                 object[] lArrDataIN = (object[])pDataIN;
-                int lIntRetorno;
-                lIntRetorno = com.GenerarRMT(lArrDataIN);
-                return lIntRetorno;
+                return com.GenerarRMT(lArrDataIN);
             }
             catch (FaultException ex)
             {
@@ -620,9 +618,6 @@ namespace KBiParedBD
             object[] lArrDataIN;
             object[] lOutValues;
             int lIntRetorno;
-            object[] lArrDataIN1;
-            object[] lOutValues1;
-            int lIntRetorno1;
             try
             {
                 lArrDataIN = (object[])pDataIN;
@@ -639,10 +634,10 @@ namespace KBiParedBD
                 // error de comunicación, creo que la mejor forma de resolverlo es crear un nuevo canal y reintentarlo
                 // antes de devolver el error
                 InicializaServer();
-                lArrDataIN1 = (object[])pDataIN;
-                lIntRetorno1 = com.EjecutarSQL(lArrDataIN1, out lOutValues1, out pStError);
-                pDataOUT = lOutValues1;
-                return lIntRetorno1;
+                lArrDataIN = (object[])pDataIN;
+                lIntRetorno = com.EjecutarSQL(lArrDataIN, out lOutValues, out pStError);
+                pDataOUT = lOutValues;
+                return lIntRetorno;
             }
             catch (TimeoutException ex)
             {
